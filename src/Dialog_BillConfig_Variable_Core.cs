@@ -38,10 +38,10 @@ namespace BillVariables
         /// Seeds the three text buffers from the bill's current values, so the fields open showing
         /// the stored numbers rather than blanks or stale zeros.
         /// </summary>
-        protected Dialog_BillConfig_Variable_Core(Bill_Production bill, IntVec3 pos, IVariableBill ivb)
+        protected Dialog_BillConfig_Variable_Core(Bill_Production bill, IntVec3 pos, IVariableBill vbill)
             : base(bill, pos)
         {
-            _ivb = ivb;
+            _ivb = vbill;
             if (_ivb != null)
             {
                 _offBuf       = _ivb.VariableOffset.ToString();

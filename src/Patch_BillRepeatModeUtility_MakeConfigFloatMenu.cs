@@ -64,7 +64,7 @@ namespace BillVariables
         }
     }
 
-    [HarmonyPatch(typeof(Bill_Production), nameof(Bill_Production.GetBillDialog))]
+    [HarmonyPatch(typeof(Bill_Production), "GetBillDialog")]
     public static class Patch_Bill_Production_GetBillDialog
     {
         [HarmonyPrefix]
