@@ -77,13 +77,12 @@ namespace BillVariables
         }
 
         /// <summary>
-        /// With an empty category and an empty DoSettingsWindowContents, the standard settings
-        /// window has nothing to draw for this mod; the editing rows come from the static Draw
-        /// methods below.
+        /// The standard settings window lists the mod under this category and draws the fallback
+        /// rows below, with the buffers seeded in the constructor.
         /// </summary>
-        public override string SettingsCategory() => "";
+        public override string SettingsCategory() => "BillVar_SettingsTitle".Translate();
 
-        public override void DoSettingsWindowContents(Rect inRect) { }
+        public override void DoSettingsWindowContents(Rect inRect) => DrawSettingsRows(inRect, _bufs);
 
         // 模組選單：讀寫 ModSettings
         public static void DrawSettingsRows(Rect inRect, string[] bufs)
