@@ -1,8 +1,9 @@
 /*
  * Stand-in for the game: its UI with no renderer. Every widget records what it shows in
  * StandIn.Screen.Drawn ("label X", "button X", "field NAME = TEXT", "checkbox X = True", "message X",
- * "window TYPE"), and answers the clicks and typed text that a caller queued by label with
- * Screen.Click and Screen.Type. Screen.Frame draws each open window once.
+ * "window TYPE"), and each button's rect in StandIn.Screen.Placed; it answers the clicks and typed
+ * text that a caller queued by label with Screen.Click and Screen.Type. Screen.Frame draws each
+ * open window once.
  */
 using System;
 using System.Collections.Generic;
@@ -18,6 +19,8 @@ namespace StandIn
     public static class Screen
     {
         public static readonly List<string> Drawn = new List<string>();
+        /// <summary>Where each button label was drawn last.</summary>
+        public static readonly Dictionary<string, Rect> Placed = new Dictionary<string, Rect>();
         private static readonly List<string> clicks = new List<string>();
         private static readonly Dictionary<string, string> typed = new Dictionary<string, string>();
         private static string lastLabel = "";
@@ -56,9 +59,10 @@ namespace StandIn
             fieldsSinceLabel = 0;
         }
 
-        internal static bool Button(string label)
+        internal static bool Button(string label, Rect rect = default)
         {
             Record("button " + label);
+            Placed[label] = rect;
             return clicks.Remove(label);
         }
 
@@ -178,8 +182,8 @@ namespace Verse
 
         public static void Label(Rect rect, string label) => Screen.Label(label);
         public static void DrawLineHorizontal(float x, float y, float length) { }
-        public static bool ButtonText(Rect rect, string label) => Screen.Button(label);
-        public static bool ButtonImage(Rect butRect, Texture2D tex, bool doMouseoverSound = true) => Screen.Button(tex.name);
+        public static bool ButtonText(Rect rect, string label) => Screen.Button(label, rect);
+        public static bool ButtonImage(Rect butRect, Texture2D tex, bool doMouseoverSound = true) => Screen.Button(tex.name, butRect);
         public static bool InfoCardButton(float x, float y, ThingDef thingDef, ThingDef stuffDef) => Screen.Button("InfoCard " + thingDef.defName);
         public static string TextField(Rect rect, string text) => Screen.Field(text);
         public static void BeginScrollView(Rect outRect, ref Vector2 scrollPosition, Rect viewRect, bool showScrollbars = true) { }
@@ -279,11 +283,32 @@ namespace Verse
         public void EndSection(Listing_Standard listing) => listing.End();
     }
 
+    public enum UIDirection { RightThenUp, LeftThenUp }
+
+    /// <summary>Lays its buttons side by side from (x, y), 4 px apart, rightward or leftward.</summary>
     public class WidgetRow
     {
-        public WidgetRow(float x, float y) { }
-        public bool ButtonText(string label, string tooltip = null) => Screen.Button(label);
-        public bool ButtonIcon(Texture2D tex, string tooltip = null) => Screen.Button(tex.name);
+        private float curX;
+        private readonly float curY;
+        private readonly UIDirection growDirection;
+
+        public WidgetRow(float x, float y, UIDirection growDirection = UIDirection.RightThenUp)
+        {
+            curX = x;
+            curY = y;
+            this.growDirection = growDirection;
+        }
+
+        public bool ButtonText(string label, string tooltip = null) => Widgets.ButtonText(Next(label.Length * 7f + 16f), label);
+        public bool ButtonIcon(Texture2D tex, string tooltip = null) => Widgets.ButtonImage(Next(24f), tex);
+
+        private Rect Next(float width)
+        {
+            if (growDirection == UIDirection.LeftThenUp) curX -= width;
+            var rect = new Rect(curX, curY, width, 24f);
+            curX = growDirection == UIDirection.LeftThenUp ? curX - 4f : curX + width + 4f;
+            return rect;
+        }
     }
 
     /// <summary>The game's settings window of one mod; closing it writes the mod's settings.</summary>
