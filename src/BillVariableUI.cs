@@ -29,7 +29,7 @@ namespace BillVariables
             Widgets.Label(labelRect, repeatInfo);
             GUI.color = baseColor;
 
-            WidgetRow widgetRow = new WidgetRow(baseRect.xMax, baseRect.y + 29f);
+            WidgetRow widgetRow = new WidgetRow(baseRect.xMax, baseRect.y + 29f, UIDirection.LeftThenUp);
             if (widgetRow.ButtonText("Details".Translate() + "..."))
                 Find.WindowStack.Add(getDialog());
             // The label is padded to 20 characters so that short mode names still get a wide

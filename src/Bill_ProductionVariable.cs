@@ -192,7 +192,7 @@ namespace BillVariables
             // ShouldDoNow does not pause again until the count reaches the target.
             if (repeatMode == VarModeDef && paused && pauseWhenSatisfied && recipe.WorkerCounter.CountProducts(this) < ComputedTarget)
             {
-                WidgetRow widgetRow = new WidgetRow(rect.xMax, rect.y);
+                WidgetRow widgetRow = new WidgetRow(rect.xMax, rect.y, UIDirection.LeftThenUp);
                 if (widgetRow.ButtonText("Unpause".Translate()))
                     paused = false;
             }

@@ -170,7 +170,7 @@ namespace BillVariables
             // paused below target, and a click clears the flag that ShouldDoNow reads.
             if (repeatMode == Bill_ProductionVariable.VarModeDef && paused && pauseWhenSatisfied && recipe.WorkerCounter.CountProducts(this) < ComputedTarget)
             {
-                WidgetRow widgetRow = new WidgetRow(rect.xMax, rect.y);
+                WidgetRow widgetRow = new WidgetRow(rect.xMax, rect.y, UIDirection.LeftThenUp);
                 if (widgetRow.ButtonText("Unpause".Translate()))
                     paused = false;
             }

@@ -84,6 +84,8 @@ namespace BillVariables.Tests
             Draw(bill);
             Assert.True(WasDrawn("label 12/60 (AA+10)"));
             Assert.True(WasDrawn("button " + VarMode));
+            foreach (string button in new[] { "Details...", VarMode, "Plus", "Minus" })
+                Assert.InRange(Screen.Placed[button].x, 0f, 400f - Screen.Placed[button].width);
             Screen.Click("Plus");
             Screen.Click("Details...");
             Draw(bill);
@@ -96,7 +98,14 @@ namespace BillVariables.Tests
             Screen.Click("Unpause");
             Draw(bill);
             Assert.True(WasDrawn("label  Paused"));
+            Assert.InRange(Screen.Placed["Unpause"].x, 0f, 400f - Screen.Placed["Unpause"].width);
             Assert.False(bill.paused);
+
+            Bill_Production uftBill = VarBill(Recipe("Stew", uft: true), 50, 10);
+            uftBill.pauseWhenSatisfied = uftBill.paused = true;
+            Draw(uftBill);
+            Assert.True(WasDrawn("button Unpause"));
+            Assert.InRange(Screen.Placed["Unpause"].x, 0f, 400f - Screen.Placed["Unpause"].width);
         }
 
         [Fact]

@@ -345,7 +345,7 @@ namespace RimWorld
             GUI.color = new Color(1f, 1f, 1f, 0.65f);
             Widgets.Label(new Rect(28f, 32f, 100f, 30f), RepeatInfoText);
             GUI.color = baseColor;
-            var row = new WidgetRow(baseRect.xMax, baseRect.y + 29f);
+            var row = new WidgetRow(baseRect.xMax, baseRect.y + 29f, UIDirection.LeftThenUp);
             if (row.ButtonText("Details".Translate() + "..."))
                 Find.WindowStack.Add(GetBillDialog());
             if (row.ButtonText(repeatMode.LabelCap.Resolve().PadRight(20)))
@@ -365,7 +365,7 @@ namespace RimWorld
 
         public override void DoStatusLineInterface(Rect rect)
         {
-            if (paused && new WidgetRow(rect.xMax, rect.y).ButtonText("Unpause".Translate()))
+            if (paused && new WidgetRow(rect.xMax, rect.y, UIDirection.LeftThenUp).ButtonText("Unpause".Translate()))
                 paused = false;
         }
 
