@@ -475,7 +475,7 @@ namespace BillVariables
             var opts = new List<FloatMenuOption>();
             // One option for each of the ten variables. idx is copied so that each lambda keeps
             // its own index instead of the final loop value.
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < BillVariablesSettings.VarCount; i++)
             {
                 int idx = i;
                 opts.Add(new FloatMenuOption(
@@ -489,7 +489,7 @@ namespace BillVariables
         private void OpenUnpauseVarDropdown()
         {
             var opts = new List<FloatMenuOption>();
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < BillVariablesSettings.VarCount; i++)
             {
                 int idx = i;
                 opts.Add(new FloatMenuOption(

@@ -26,7 +26,7 @@ namespace BillVariables
             {
                 // Ten rows of 32+4 = 360 pixels. The total adds title 38, notice 40, header 28,
                 // the close button height and 16 padding twice; the width is fixed at 580.
-                float rows = 10 * (RowH + RowGap);
+                float rows = BillVariablesSettings.VarCount * (RowH + RowGap);
                 float total = TitleH + NoticeH + HeaderH + rows + Window.CloseButSize.y + PadBot + PadBot;
                 return new Vector2(580f, total);
             }
@@ -36,7 +36,7 @@ namespace BillVariables
         /// Text buffers for the ten numeric fields, filled from the current values when the window
         /// opens, or "0" when no component exists.
         /// </summary>
-        private string[] _bufs = new string[10];
+        private string[] _bufs = new string[BillVariablesSettings.VarCount];
 
         public Dialog_ModSettings_BillVariables() : base()
         {
@@ -47,7 +47,7 @@ namespace BillVariables
             closeOnClickedOutside = true;
 
             var comp = BillVariablesGameComp.Instance;
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < BillVariablesSettings.VarCount; i++)
                 _bufs[i] = (comp?.values[i] ?? 0).ToString();
         }
 
@@ -94,10 +94,10 @@ namespace BillVariables
             y += 6f;
 
             // Rows
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < BillVariablesSettings.VarCount; i++)
             {
                 // Row i starts 36 pixels below the previous one. For example, row 3 is at y + 108.
-                float ry = y + i * (RowH + 4f);
+                float ry = y + i * (RowH + RowGap);
 
                 Text.Anchor = TextAnchor.MiddleLeft;
                 Widgets.Label(new Rect(area.x, ry, colIdx, RowH), $"<b>{BillVariablesSettings.VarNames[i]}</b>");
