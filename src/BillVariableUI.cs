@@ -68,9 +68,8 @@ namespace BillVariables
         {
             BillRepeatModeDef varMode = Bill_ProductionVariable.VarModeDef;
             var options = new System.Collections.Generic.List<FloatMenuOption>();
-            foreach (var def in DefDatabase<BillRepeatModeDef>.AllDefs.OrderBy(d => d.listOrder))
+            foreach (var localDef in DefDatabase<BillRepeatModeDef>.AllDefs.OrderBy(d => d.listOrder))
             {
-                var localDef = def;
                 // Target-like modes are the two known defs, or any def whose lowercased defName
                 // contains "threshold" or "target".
                 bool isTargetType = localDef == BillRepeatModeDefOf.TargetCount ||

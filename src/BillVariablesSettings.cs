@@ -114,12 +114,10 @@ namespace BillVariables
                 Text.Anchor = TextAnchor.MiddleLeft;
                 Widgets.Label(new Rect(inRect.x, rowY, labelW, 30f), "<b>" + BillVariablesSettings.VarNames[i] + "</b>");
 
-                string tmp = bufs[i];
                 // The field clamps input to 0..99999, so variables set here are never negative;
                 // bufs[i] keeps the partly typed text, so the caller must pass the same array
                 // every frame.
-                Widgets.TextFieldNumeric(new Rect(inRect.x + labelW, rowY + 3f, valW - 8f, 24f), ref Settings.values[i], ref tmp, 0f, 99999f);
-                bufs[i] = tmp;
+                Widgets.TextFieldNumeric(new Rect(inRect.x + labelW, rowY + 3f, valW - 8f, 24f), ref Settings.values[i], ref bufs[i], 0f, 99999f);
 
                 Settings.notes[i] = Widgets.TextField(new Rect(inRect.x + labelW + valW + 8f, rowY + 3f, noteW, 24f), Settings.notes[i] ?? "");
             }
@@ -156,9 +154,7 @@ namespace BillVariables
                 Text.Anchor = TextAnchor.MiddleLeft;
                 Widgets.Label(new Rect(inRect.x, rowY, labelW, 30f), "<b>" + BillVariablesSettings.VarNames[i] + "</b>");
 
-                string tmp = bufs[i];
-                Widgets.TextFieldNumeric(new Rect(inRect.x + labelW, rowY + 3f, valW - 8f, 24f), ref comp.values[i], ref tmp, 0f, 99999f);
-                bufs[i] = tmp;
+                Widgets.TextFieldNumeric(new Rect(inRect.x + labelW, rowY + 3f, valW - 8f, 24f), ref comp.values[i], ref bufs[i], 0f, 99999f);
 
                 comp.notes[i] = Widgets.TextField(new Rect(inRect.x + labelW + valW + 8f, rowY + 3f, noteW, 24f), comp.notes[i] ?? "");
             }

@@ -43,7 +43,7 @@ namespace BillVariables
     public static class Patch_Dialog_BillConfig_DoWindowContents_IWFix
     {
         [HarmonyPrefix]
-        private static bool Prefix(RimWorld.Dialog_BillConfig __instance)
+        private static bool Prefix(Dialog_BillConfig __instance)
         {
             // Variable dialogs pass through so that the replacement is not itself replaced.
             if (__instance is Dialog_BillConfig_Variable_Core)

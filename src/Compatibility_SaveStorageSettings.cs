@@ -320,8 +320,7 @@ namespace BillVariables
                     recipeBillCounters[recipeName] = occIdx + 1;
                     while (idx < lines.Length)
                     {
-                        string rawL = lines[idx++];
-                        string l    = rawL.Trim();
+                        string l = lines[idx++].Trim();
                         if (l == BREAK || l == BV_SECTION_END) break;
 
                         // Field lines are still consumed when there is no target, or the target is

@@ -197,12 +197,11 @@ namespace BillVariables
         // -----------------------------------------------------------------
         private void DrawMiddleColumnContent(Rect viewRect)
         {
-            Listing_Standard listingStandard = new Listing_Standard();
-            listingStandard.Begin(viewRect);
-            Listing_Standard ls = listingStandard;
+            Listing_Standard ls = new Listing_Standard();
+            ls.Begin(viewRect);
 
             // -- Repeat mode selector
-            if (ls.ButtonText(((Def)bill.repeatMode).LabelCap))
+            if (ls.ButtonText(bill.repeatMode.LabelCap))
                 BillVariableUI.MakeRepeatMenu(bill);
 
             ls.Gap(12f);
@@ -374,12 +373,12 @@ namespace BillVariables
             }
 
             // -- Output to drop off (Store)
-            listingStandard.Gap();
-            Listing_Standard outputListing = listingStandard.BeginSection(30f);
+            ls.Gap();
+            Listing_Standard outputListing = ls.BeginSection(30f);
             // The store mode's label is used as a format string, with the slot group's label, or
             // an empty string when none is set, filling its placeholder.
             string outLabel = string.Format(
-                ((Def)bill.GetStoreMode()).LabelCap,
+                bill.GetStoreMode().LabelCap,
                 bill.GetSlotGroup() != null ? SlotGroup.GetGroupLabel(bill.GetSlotGroup()) : ""
             );
             // An output stockpile that cannot hold the products gets an "incompatible" suffix and
@@ -400,9 +399,7 @@ namespace BillVariables
                                                       orderby x.listOrder
                                                       select x)
                 {
-                    // Each closure captures its own copy of the loop variable.
-                    BillStoreModeDef localDefCopy = localDef;
-                    if (localDefCopy == BillStoreModeDefOf.SpecificStockpile)
+                    if (localDef == BillStoreModeDefOf.SpecificStockpile)
                     {
                         CallFillOutputDropdown(ref opts,
                             BillStoreModeDefOf.SpecificStockpile.LabelCap,
@@ -411,19 +408,19 @@ namespace BillVariables
                     else
                     {
                         opts.Add(new FloatMenuOption(
-                            localDefCopy.LabelCap,
-                            delegate { bill.SetStoreMode(localDefCopy, null); }
+                            localDef.LabelCap,
+                            delegate { bill.SetStoreMode(localDef, null); }
                         ));
                     }
                 }
                 Find.WindowStack.Add(new FloatMenu(opts));
             }
             Text.Font = GameFont.Small;
-            listingStandard.EndSection(outputListing);
+            ls.EndSection(outputListing);
 
             // -- Worker selector
-            listingStandard.Gap();
-            Listing_Standard workersListing = listingStandard.BeginSection(96f);
+            ls.Gap();
+            Listing_Standard workersListing = ls.BeginSection(96f);
 
             // Label precedence: a named pawn first, then slaves-only (Ideology), mechs-only,
             // non-mechs-only (both Biotech), and otherwise any worker.
@@ -449,9 +446,9 @@ namespace BillVariables
                 workersListing.IntRange(ref bill.allowedSkillRange, 0, 20);
             }
 
-            listingStandard.EndSection(workersListing);
+            ls.EndSection(workersListing);
 
-            listingStandard.End();
+            ls.End();
         }
 
         // -----------------------------------------------------------------
@@ -546,9 +543,8 @@ namespace BillVariables
         // -----------------------------------------------------------------
         private void DrawLeftColumn(Rect rect)
         {
-            Listing_Standard listingStandard = new Listing_Standard();
-            listingStandard.Begin(rect);
-            Listing_Standard leftListing = listingStandard;
+            Listing_Standard leftListing = new Listing_Standard();
+            leftListing.Begin(rect);
 
             // The button shows the current state, and clicking it flips bill.suspended and plays a
             // click.
@@ -588,7 +584,7 @@ namespace BillVariables
                 Text.Font = GameFont.Tiny;
             leftListing.Label(recipeStr);
             Text.Font = GameFont.Small;
-            listingStandard.End();
+            leftListing.End();
         }
     }
 }
