@@ -92,10 +92,10 @@ namespace BillVariables
             // 158 px in.
             float labelW = 60f, valW = 90f, noteW = inRect.width - labelW - valW - 12f;
             float y = inRect.y;
-            string desc2 = "BillVar_SettingsDesc".Translate();
-            float descH2 = Text.CalcHeight(desc2, inRect.width);
-            Widgets.Label(new Rect(inRect.x, y, inRect.width, descH2), desc2);
-            y += descH2 + 8f;
+            string desc = "BillVar_SettingsDesc".Translate();
+            float descH = Text.CalcHeight(desc, inRect.width);
+            Widgets.Label(new Rect(inRect.x, y, inRect.width, descH), desc);
+            y += descH + 8f;
 
             // GUI.color stays in effect for later widgets, which is why it is set back to white
             // right after the gray header.

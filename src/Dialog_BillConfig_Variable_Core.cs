@@ -363,10 +363,10 @@ namespace BillVariables
                     ls.Label("UnpauseWhenYouHave".Translate() + ": " + bill.unpauseWhenYouHave.ToString("F0"));
                     ls.IntEntry(ref bill.unpauseWhenYouHave, ref _unpauseBuf,
                         bill.recipe.targetCountAdjustment, 0);
-                    int t2 = ComputedTarget;
-                    if (bill.unpauseWhenYouHave >= t2)
+                    int unpauseLimit = ComputedTarget;
+                    if (bill.unpauseWhenYouHave >= unpauseLimit)
                     {
-                        bill.unpauseWhenYouHave = Mathf.Max(0, t2 - 1);
+                        bill.unpauseWhenYouHave = Mathf.Max(0, unpauseLimit - 1);
                         _unpauseBuf = bill.unpauseWhenYouHave.ToStringCached();
                     }
                 }
