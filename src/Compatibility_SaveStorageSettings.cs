@@ -338,24 +338,24 @@ namespace BillVariables
                         switch (key)
                         {
                             case "bv_selectedVariable":
-                                if (Enum.TryParse<PlanVariable>(val, out var opv))
-                                    targetVariable.SelectedVariable = opv;
+                                if (Enum.TryParse<PlanVariable>(val, out var selectedVar))
+                                    targetVariable.SelectedVariable = selectedVar;
                                 break;
                             case "bv_variableOffset":
-                                if (int.TryParse(val, out int ovo))
-                                    targetVariable.VariableOffset = ovo;
+                                if (int.TryParse(val, out int offset))
+                                    targetVariable.VariableOffset = offset;
                                 break;
                             case "bv_unpauseVariable":
-                                if (Enum.TryParse<PlanVariable>(val, out var upv))
-                                    targetVariable.UnpauseVariable = upv;
+                                if (Enum.TryParse<PlanVariable>(val, out var unpauseVar))
+                                    targetVariable.UnpauseVariable = unpauseVar;
                                 break;
                             case "bv_unpauseVarOffset":
-                                if (int.TryParse(val, out int uvo))
-                                    targetVariable.UnpauseVarOffset = uvo;
+                                if (int.TryParse(val, out int unpauseOffset))
+                                    targetVariable.UnpauseVarOffset = unpauseOffset;
                                 break;
                             case "bv_useVarForUnpause":
-                                if (bool.TryParse(val, out bool ub))
-                                    targetVariable.UseVarForUnpause = ub;
+                                if (bool.TryParse(val, out bool useVar))
+                                    targetVariable.UseVarForUnpause = useVar;
                                 break;
                         }
                     }
