@@ -21,7 +21,7 @@ namespace BillVariables
 {
     /// <summary>
     /// Bills_Variable + Bill_ProductionVariable string file support.
-    /// SSS TryCreateBill transpiler switches Bill_Production → Bill_ProductionVariable and handles VarCount repeatMode.
+    /// SSS TryCreateBill transpiler switches Bill_Production → Bill_ProductionVariable and handles the BillVariables_VariableCount repeatMode.
     /// Transpiler uses the existing kv local inside the kv loop — never uses a new local.
     /// </summary>
     [StaticConstructorOnStartup]
@@ -50,7 +50,7 @@ namespace BillVariables
 
             var harmony = new Harmony("East.BillVariables.SSS");
 
-            // ① TryCreateBill: var bill = new Bill_Production(...) redirected to Bill_ProductionVariable
+            // TryCreateBill: var bill = new Bill_Production(...) redirected to Bill_ProductionVariable
             MethodInfo tryCreate = AccessTools.Method(
                 ioUtilType, "TryCreateBill",
                 new[] { typeof(StreamReader), typeof(Bill_Production).MakeByRefType() });
@@ -62,7 +62,7 @@ namespace BillVariables
             else
                 Log.Warning("[BillVariables] SSS: TryCreateBill not found.");
 
-            // ② SaveCraftingSettings — appends BV_DATA_START/END data block (postfix)
+            // SaveCraftingSettings — appends BV_DATA_START/END data block (postfix)
             MethodInfo saveM = AccessTools.Method(
                 ioUtilType, "SaveCraftingSettings",
                 new[] { typeof(BillStack), typeof(FileInfo) });
@@ -72,7 +72,7 @@ namespace BillVariables
             else
                 Log.Warning("[BillVariables] SSS: SaveCraftingSettings not found.");
 
-            // ③ LoadCraftingBills — restores BV fields from data block (postfix)
+            // LoadCraftingBills — restores BV fields from data block (postfix)
             MethodInfo loadM = AccessTools.Method(
                 ioUtilType, "LoadCraftingBills",
                 new[] { typeof(FileInfo) });
@@ -83,15 +83,15 @@ namespace BillVariables
                 Log.Warning("[BillVariables] SSS: LoadCraftingBills not found.");
         }
 
-        // ── ① TryCreateBill Transpiler ────────────────────────────────
+        // ── TryCreateBill Transpiler ──────────────────────────────────
 
         /// <summary>
-        /// Pass 1: replace `new Bill_Production(rd, style)` → `Compatibility.MakeBill(rd, style)` (static factory)
-        ///         replace `new Bill_ProductionWithUft(rd, style)` → `Compatibility.MakeUftBill(rd, style)`
+        /// Pass 1: replace `new Bill_Production(rd, style)` → `MakeBill(rd, style)` (static factory)
+        ///         replace `new Bill_ProductionWithUft(rd, style)` → `MakeUftBill(rd, style)`
         ///         immediately (so no new locals are needed).
         ///
         /// Pass 2: before the first `ldfld repeatMode`, insert a
-        ///         `Compatibility.TryFillRepeatMode(bill, kv[1])` call
+        ///         `TryFillRepeatMode(bill, kv[1])` call
         ///         using the existing kv local → no new locals introduced.
         /// </summary>
         static IEnumerable<CodeInstruction> TryCreateBill_Transpiler(IEnumerable<CodeInstruction> instructions)
@@ -151,7 +151,7 @@ namespace BillVariables
             {
                 CodeInstruction inst = il[i];
 
-                // Replace new Bill_Production(rd, style) → call Compatibility.MakeBill(rd, style)
+                // Replace new Bill_Production(rd, style) → call MakeBill(rd, style)
                 if (inst.opcode == OpCodes.Newobj && inst.operand is ConstructorInfo ci && ci == bpCtor)
                 {
                     // The factory takes the same two arguments as the constructor and leaves one
@@ -221,7 +221,7 @@ namespace BillVariables
             new Bill_ProductionVariableWithUft(def, precept);
 
         /// <summary>
-        /// Only intervenes when the bill has no repeatMode yet and the stored defName is VarCount.
+        /// Only intervenes when the bill has no repeatMode yet and the stored defName is BillVariables_VariableCount.
         /// </summary>
         public static void TryFillRepeatMode(Bill_Production bill, string defName)
         {
